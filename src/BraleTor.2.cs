@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 namespace BraleTor {
 public enum Environment { Test, Live }
 public sealed class PublicBookingClient:ClientCore {
+public PublicBookingClient(string pageId,ClientOptions options):base(pageId,options){}
 public Task<PublicPage> GetPageAsync(CancellationToken cancellationToken=default)=>CallAsync<PublicPage>("getPublicPage",Array.Empty<string>(),null,new Dictionary<string,string>(),null,new(),cancellationToken);
 public Task<PublicOfferingPage> ListOfferingsAsync(string after,long limit,CancellationToken cancellationToken=default)=>CallAsync<PublicOfferingPage>("listPublicOfferings",Array.Empty<string>(),null,Query("after",after,"limit",limit),null,new(),cancellationToken);
 public Task<Availability> AvailabilityAsync(string offeringId,string from,string to,CancellationToken cancellationToken=default)=>CallAsync<Availability>("publicAvailability",Array.Empty<string>(),null,Query("offeringId",offeringId,"from",from,"to",to),null,new(),cancellationToken);
@@ -129,6 +130,7 @@ catch{return false;}
 }
 }
 public sealed class WorkspaceClient:ClientCore {
+public WorkspaceClient(string workspaceId,Environment environment,string credential,ClientOptions options):base(workspaceId,environment,credential,options){}
 public Task<Resource> CreateResourceAsync(ResourceInput body,CancellationToken cancellationToken=default)=>CallAsync<Resource>("createResource",Array.Empty<string>(),body,new(),null,new(),cancellationToken);
 public Task<ResourcePage> ListResourcesAsync(string after,long limit,string q,CancellationToken cancellationToken=default)=>CallAsync<ResourcePage>("listResources",Array.Empty<string>(),null,Query("after",after,"limit",limit,"q",q),null,new(),cancellationToken);
 public Task<Hours> ReplaceHoursAsync(string resourceId,Hours body,CancellationToken cancellationToken=default)=>CallAsync<Hours>("setHours",new[]{resourceId},body,new(),null,new(),cancellationToken);
