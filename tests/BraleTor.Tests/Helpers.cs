@@ -13,7 +13,7 @@ static class H {
     static readonly Lazy<string> url = new(() => { var app = StandIn.Build(["--urls", "http://127.0.0.1:0", "--Credential", Credential, "--Logging:LogLevel:Default", "Warning"]); app.StartAsync().GetAwaiter().GetResult(); return app.Urls.First(); });
     public static string Url => url.Value;
     public static string Id() => Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(16));
-    public static WorkspaceClient Workspace(string id = null, string credential = null) => new(id ?? Id(), Environment.Test, credential ?? Credential, new ClientOptions(Url));
+    public static WorkspaceClient Workspace(ClientOptions options = null, string credential = null) => new(Id(), Environment.Test, credential ?? Credential, options ?? new ClientOptions(Url));
     public static string At(DateTime t) => t.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
     /// <summary>2030-01-07 is a Monday.</summary>
     public static readonly DateTime Monday = new(2030, 1, 7, 0, 0, 0, DateTimeKind.Utc);

@@ -22,11 +22,10 @@ public class LocalTests {
         for (int i = 0; i < 64; i++) {
             var token = Secrets.NewBookingToken();
             using var page = new PublicBookingClient(H.Id(), new ClientOptions());
-            page.PrepareBook(new PublicBookingInput(H.Id(), At(), new CustomerInput("Ann")), Secrets.NewIdempotencyKey(), token, Secrets.NewContactToken());
+            page.PrepareBook(new PublicBookingInput(H.Id(), H.At(H.Monday), new CustomerInput("Ann")), Secrets.NewIdempotencyKey(), token, Secrets.NewContactToken());
             using var workspace = new WorkspaceClient(H.Id(), Environment.Live, token, new ClientOptions());
         }
     }
-    static string At() => H.At(H.Monday);
 
     static string Sign(string secret, long t, byte[] body) => $"t={t},v1=" + Convert.ToHexStringLower(HMACSHA256.HashData(Convert.FromBase64String(secret.Replace('-', '+').Replace('_', '/') + "="), Encoding.ASCII.GetBytes(t + ".").Concat(body).ToArray()));
 
@@ -40,12 +39,11 @@ public class LocalTests {
         Assert.Equal("invalid_webhook_tolerance", H.Code(() => Webhooks.Verify(body, Sign(secret, now, body), secret, null, 3601)));
     }
 
-    static (WorkspaceClient, RequestIntent) Intent() { var w = new WorkspaceClient(H.Id(), Environment.Test, H.Credential, new ClientOptions()); return (w, w.PrepareBook(new BookingInput(H.Id(), At()), Secrets.NewIdempotencyKey())); }
     static byte[] Edit(byte[] export, Action<JsonObject> change) { var o = JsonNode.Parse(export)!.AsObject(); change(o); return Encoding.UTF8.GetBytes(o.ToJsonString()); }
 
     [Fact]
     public async Task IntentsRoundTripAndRefuseChangedExports() {
-        var (w, intent) = Intent(); var export = intent.ExportPrivate();
+        using var w = H.Workspace(new ClientOptions()); var export = w.PrepareBook(new BookingInput(H.Id(), H.At(H.Monday)), Secrets.NewIdempotencyKey()).ExportPrivate();
         Assert.Equal(export, RequestIntent.ImportPrivate(export).ExportPrivate());
         Assert.Equal("invalid_intent", H.Code(() => RequestIntent.ImportPrivate(Edit(export, o => o["extra"] = "x"))));
         Assert.Equal("invalid_intent", H.Code(() => RequestIntent.ImportPrivate(Edit(export, o => o["version"] = 2))));
@@ -69,8 +67,8 @@ public class LocalTests {
     }
 
     const string Json = "Content-Type: application/json";
-    static Func<ClientOptions, Task> Usage => o => new WorkspaceClient(H.Id(), Environment.Test, H.Credential, o).GetUsageAsync();
-    static Func<ClientOptions, Task> Create => o => new WorkspaceClient(H.Id(), Environment.Test, H.Credential, o).CreateResourceAsync(new ResourceInput("Room", "UTC", 1));
+    static Func<ClientOptions, Task> Usage => o => H.Workspace(o).GetUsageAsync();
+    static Func<ClientOptions, Task> Create => o => H.Workspace(o).CreateResourceAsync(new ResourceInput("Room", "UTC", 1));
 
     [Fact]
     public async Task ServerErrorsReachTheCallerOnlyWhenListed() {

@@ -1,6 +1,5 @@
 using BraleTor;
 using Xunit;
-using Environment = BraleTor.Environment;
 
 namespace BraleTor.Tests;
 
