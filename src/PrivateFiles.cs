@@ -21,6 +21,8 @@ public static class PrivateFiles {
     private static extern uint geteuid();
     [DllImport("libc", SetLastError = true)]
     private static extern int fsync(int fd);
+    [DllImport("libc", SetLastError = true)]
+    private static extern int unlinkat(int dir, string path, int flags);
     static Stat Check(SafeFileHandle handle, bool directory) {
         // statx with flag 0x1000 and an empty path stats the open descriptor itself, not a name
         // that could be swapped. Mask 0x20B requires that type, mode, uid and size were all
@@ -67,6 +69,10 @@ public static class PrivateFiles {
                 // Syncing the parent makes the new directory entry durable, not just the file's
                 // data.
                 Check(handle, false); using (var stream = new FileStream(handle, FileAccess.Write)) { stream.Write(bytes); stream.Flush(true); } if (fsync(parent.DangerousGetHandle().ToInt32()) != 0) throw new IOException();
+            } catch {
+                // A file this call created is removed again, so no partial file stays behind.
+                if (!handle.IsInvalid) unlinkat(parent.DangerousGetHandle().ToInt32(), Path.GetFileName(path), 0);
+                throw;
             } finally { handle.Dispose(); }
         } catch { throw BraleTorException.Input("intent_persistence_failed"); }
     }

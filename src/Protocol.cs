@@ -111,6 +111,8 @@ internal static class Protocol {
       // no extra checks.
       Semantic(value, schema.TryGetProperty("$ref", out var r) ? r.GetString().Split('/')[^1] : "");
       return raw;
+    } catch (BraleTorException) {
+      throw;
     } catch {
       throw BraleTorException.Input("invalid_input");
     }

@@ -74,6 +74,7 @@ public class WorkspaceTests {
         using var w = H.Workspace(); var o = await H.Catalog(w);
         var hook = await w.CreateWebhookAsync(new WebhookCreate("https://hooks.example.com/braletor"));
         Assert.Equal(43, hook.SigningSecret.Length);
+        Assert.Equal("invalid_webhook_url", await H.Code(() => w.CreateWebhookAsync(new WebhookCreate("http://hooks.example.com/braletor"))));
         Assert.Equal(hook.Id, (await w.ListWebhooksAsync(null, 10)).Items.Single().Id);
         await H.Book(w, o, H.Monday.AddHours(9));
         var event1 = (await w.EventsAsync(0, 10)).Items.Single();
